@@ -334,6 +334,7 @@ namespace Troubleshooter
                     return ans + value.Substring(last);
                 else
                 {
+                    ans += value.Substring(last, pos - last);
                     if (value.Substring(pos + 1, 1) == "$")
                     {
                         ans += "$";
@@ -341,7 +342,6 @@ namespace Troubleshooter
                     }
                     else
                     {
-                        ans += value.Substring(last, pos - last);
                         last = value.IndexOf('$', pos + 1);
                         // With no closing "$", the rest of the input is dropped.
                         if (last == -1)
@@ -466,7 +466,7 @@ namespace Troubleshooter
                 {
                     if (!System.IO.File.Exists(fldrPath + "\\" + fl.strName))
                     {
-                        ErrLog.LogError("File: " + fldrPath + fl.strName + " is missed");
+                        ErrLog.LogError("File: " + fldrPath + "\\" + fl.strName + " is missed");
                         ListViewItem lvItem = lstProblems.Items.Add("", 1);
                         lvItem.SubItems.Add(fl.strErrorText);
                         lvItem.SubItems.Add("Can't fix");
@@ -551,12 +551,13 @@ namespace Troubleshooter
         private void frmMain_Shown(object sender, EventArgs e)
         {
             // Checks start only once the window is visible, so each result row appears as it is
-            // produced.
+            // produced. A form closed by frmMain_Load starts nothing.
+            if (IsDisposed)
+                return;
             tmCheck.Start();
             nAppIndex = 0;
             nCheckIndex = 0;
             lbStatus.Text = "Preparing...";
-            ErrLog.CreateHeader(CheckData.arrAppToCheck[0].strName);
         }
         //Timer
         private void tmCheck_Tick(object sender, EventArgs e)
