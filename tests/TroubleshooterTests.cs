@@ -9,7 +9,8 @@ using Xunit;
 
 public class TroubleshooterTests : IDisposable
 {
-    const string TestKey = @"HKEY_CURRENT_USER\Software\TroubleshooterTests";
+    const string SubKey = @"Software\TroubleshooterTests";
+    const string TestKey = @"HKEY_CURRENT_USER\" + SubKey;
     readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
     public TroubleshooterTests()
@@ -20,7 +21,7 @@ public class TroubleshooterTests : IDisposable
 
     public void Dispose()
     {
-        Registry.CurrentUser.DeleteSubKeyTree(@"Software\TroubleshooterTests", false);
+        Registry.CurrentUser.DeleteSubKeyTree(SubKey, false);
         Directory.Delete(folder, true);
         File.Delete("TblshConfig.xml");
     }
@@ -223,7 +224,7 @@ public class TroubleshooterTests : IDisposable
         Assert.True((bool)Call(form, "CreateRegValue", TestKey, new RegValueCheck { strName = "S", strType = "String", strDefValue = "$A|R|K|Dir$$$" }));
         Assert.Equal(@"C:\App\$", Registry.GetValue(TestKey, "S", null));
         Assert.True((bool)Call(form, "CreateRegValue", TestKey, new RegValueCheck { strName = "D", strType = "dword", strDefValue = "42" }));
-        Assert.Equal(RegistryValueKind.DWord, Registry.CurrentUser.OpenSubKey(@"Software\TroubleshooterTests").GetValueKind("D"));
+        Assert.Equal(RegistryValueKind.DWord, Registry.CurrentUser.OpenSubKey(SubKey).GetValueKind("D"));
         Assert.False((bool)Call(form, "CreateRegValue", TestKey, new RegValueCheck { strName = "E", strType = "dword", strDefValue = "many" }));
         Assert.Contains("Can't fix value", form.ErrLog.strErrors);
     }
