@@ -335,7 +335,7 @@ namespace Troubleshooter
                 else
                 {
                     ans += value.Substring(last, pos - last);
-                    if (value.Substring(pos + 1, 1) == "$")
+                    if (pos + 1 < value.Length && value.Substring(pos + 1, 1) == "$")
                     {
                         ans += "$";
                         last = pos + 2;
@@ -387,7 +387,7 @@ namespace Troubleshooter
                 foreach (RegValueCheck regVC in regNK.arrValues)
                 {
                     Object dt = Microsoft.Win32.Registry.GetValue(regNK.strKey,
-                        regVC.strName, "");
+                        regVC.strName, null);
                     if (dt == null)
                     {
                         ErrLog.LogRegistryValueError(regNK.strKey, regVC.strName, "Value is missed.");
@@ -581,7 +581,7 @@ namespace Troubleshooter
             Check currCheck = currApp.arrChecks[nCheckIndex];
             // Type names are case-sensitive. A type not listed here is skipped with no row and no
             // log. The cast needs the loader to have built the matching subclass.
-            if (currCheck.strType == "Registry")
+            if (currCheck?.strType == "Registry")
             {
                 RegistryCheck regCheck = (RegistryCheck)currCheck;
                 if (!CheckReg(currApp.strName, ref regCheck))
@@ -600,7 +600,7 @@ namespace Troubleshooter
                     ErrLog.LogError(currApp.strName + " " + currCheck.strName + "\r\nOK");
                 }
             }
-            else if (currCheck.strType == "FS")
+            else if (currCheck?.strType == "FS")
             {
                 FSCheck FSCheck = (FSCheck)currCheck;
                 if (!CheckFS(currApp.strName, ref FSCheck))
@@ -617,7 +617,7 @@ namespace Troubleshooter
                     ErrLog.LogError(currApp.strName + " " + currCheck.strName + "\r\nOK");
                 }
             }
-            else if (currCheck.strType == "ObjCreation")
+            else if (currCheck?.strType == "ObjCreation")
             {
                 ObjectCreationCheck objCreatCheck = (ObjectCreationCheck)currCheck;
                 if (!CheckObjCreation(currApp.strName, ref objCreatCheck))
@@ -677,10 +677,12 @@ namespace Troubleshooter
                 {
                     // CreateText overwrites an existing file. Any write failure only shows a
                     // message.
-                    System.IO.StreamWriter sw = System.IO.File.CreateText(saveFileDialog1.FileName);
-                    sw.Write(ErrLog.strErrors);
-                    sw.Flush();
-                    sw.Close();
+                    using (System.IO.StreamWriter sw = System.IO.File.CreateText(saveFileDialog1.FileName))
+                    {
+                        sw.Write(ErrLog.strErrors);
+                        sw.Flush();
+                        sw.Close();
+                    }
                 }
                 catch (Exception)
                 {

@@ -146,13 +146,14 @@ public class TroubleshooterTests : IDisposable
     {
         Registry.SetValue(TestKey, "Dir", @"C:\App");
         Registry.SetValue(TestKey, "Path", "wrong");
-        frmMain form = Load(App("A", RegCheck("R", Value("Dir", "string", "", true, false) + Value("Path", "string", @"$A|R|K|Dir$\bin", false, true))));
+        frmMain form = Load(App("A", RegCheck("R", Value("Dir", "string", "", true, false) + Value("Path", "string", @"$A|R|K|Dir$\bin", false, true) + Value("New", "dword", "7", false, false))));
         RegistryCheck check = (RegistryCheck)form.CheckData.arrAppToCheck[0].arrChecks[0];
         Assert.True((bool)Call(form, "CheckReg", "A", check));
         Assert.Equal(@"C:\App\bin", Registry.GetValue(TestKey, "Path", null));
-        Assert.Equal(new[] { "Registry value is corrupted|Fixed" }, Rows(form, "lstProblems"));
-        Assert.Equal(1, form.nErrorsFound);
-        Assert.Equal(1, form.nErrorsFixed);
+        Assert.Equal(7, Registry.GetValue(TestKey, "New", null));
+        Assert.Equal(new[] { "Registry value is corrupted|Fixed", "New is wrong|Fixed" }, Rows(form, "lstProblems"));
+        Assert.Equal(2, form.nErrorsFound);
+        Assert.Equal(2, form.nErrorsFixed);
         Assert.Contains("Current value: wrong Default: C:\\App\\bin", form.ErrLog.strErrors);
         Assert.Contains("\"Path\" for Key \"" + TestKey + "\"\r\nFixed.", form.ErrLog.strErrors);
     }
@@ -184,10 +185,10 @@ public class TroubleshooterTests : IDisposable
     public void WholeRunGoesThroughEveryCheckAndFinishesTheReport()
     {
         Registry.SetValue(TestKey, "Mode", 5);
-        frmMain form = Load(App("First", FSCheck("Files", FileEntry("present.dll", true, false)) + RegCheck("Settings", Value("Mode", "dword", "3", false, true)))
+        frmMain form = Load(App("First", FSCheck("Files", FileEntry("present.dll", true, false)) + "<Check Name=\"Unknown\" Type=\"Other\" />" + RegCheck("Settings", Value("Mode", "dword", "3", false, true)))
             + App("Second", FSCheck("More files", FileEntry("gone.dll", false, true))));
         Call(form, "frmMain_Shown", form, EventArgs.Empty);
-        Answer(() => { for (int i = 0; i < 3; i++) Call(form, "tmCheck_Tick", null, EventArgs.Empty); });
+        Answer(() => { for (int i = 0; i < 4; i++) Call(form, "tmCheck_Tick", null, EventArgs.Empty); });
         Assert.Equal(new[] { "First", "Files|OK", "Registry value is corrupted|Fixed", "Settings|OK", "Second", "gone.dll is missing|Can't fix", "More files|OK" },
             Rows(form, "lstProblems"));
         Assert.Equal(3, Registry.GetValue(TestKey, "Mode", null));
@@ -220,6 +221,7 @@ public class TroubleshooterTests : IDisposable
         Assert.Equal(@"C:\App\x", Call(form, "FindValue", @"$A|R|K|Dir$x"));
         Assert.Equal(@"C:\App", Call(form, "FindValue", @"$A|R|K|Dir$$-\$"));
         Assert.Equal("ab", Call(form, "FindValue", "a$Unknown$b"));
+        Assert.Equal("50", Call(form, "FindValue", "50$"));
 
         Assert.True((bool)Call(form, "CreateRegValue", TestKey, new RegValueCheck { strName = "S", strType = "String", strDefValue = "$A|R|K|Dir$$$" }));
         Assert.Equal(@"C:\App\$", Registry.GetValue(TestKey, "S", null));
