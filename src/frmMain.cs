@@ -602,8 +602,8 @@ namespace Troubleshooter
             }
             else if (currCheck?.strType == "FS")
             {
-                FSCheck FSCheck = (FSCheck)currCheck;
-                if (!CheckFS(currApp.strName, ref FSCheck))
+                FSCheck fsCheck = (FSCheck)currCheck;
+                if (!CheckFS(currApp.strName, ref fsCheck))
                 {
                     nCheckIndex = currApp.arrChecks.Length - 1;
                 }
